@@ -1,0 +1,38 @@
+using UnityEngine;
+using System.Collections;
+using DG.Tweening;
+
+public class PanelToggle : MonoBehaviour {
+
+	private const float TWEEN_TIME = 0.35f;
+	private static PanelToggle Instance;
+	
+	void Start () {
+		Instance = this;
+	}
+
+	public static void OpenPanel(Transform panel, TransformMode mode = TransformMode.Scale)
+	{
+		panel.gameObject.SetActive (true);
+		if (mode == TransformMode.Scale){
+			panel.DOScale (Vector3.one, TWEEN_TIME).SetEase (Ease.OutBack);
+		}
+	}
+
+	public static void ClosePanel(Transform panel, TransformMode mode = TransformMode.Scale)
+	{
+		Instance.StartCoroutine (Instance.DisablePanel (panel));
+		if (mode == TransformMode.Scale){
+			panel.DOScale (Vector3.zero, TWEEN_TIME).SetEase (Ease.InBack);
+		}
+	}
+
+	IEnumerator DisablePanel(Transform panel)
+	{
+		yield return new WaitForSeconds (TWEEN_TIME + 0.1f);
+		panel.gameObject.SetActive (false);
+	}
+
+	public enum TransformMode { Scale, Slide }
+
+}
