@@ -53,7 +53,7 @@ public class GameManager : MonoBehaviour
     const int PERKS_QUANTITY = 10;
     private ForgeCraftEnumerations.ForgingLevel currentlyForgedLevel;
     public static double prestigeModifier;
-    private double prestigeThreshold;
+    public double prestigeThreshold { get; private set; }
     private bool gameInitialized;
     public Perk[] perks;
     const double PLAYER_FORGE_SKILL_PRICE_MULTIPLIER = 1.2d;
@@ -2327,15 +2327,16 @@ public class GameManager : MonoBehaviour
     {
         if (answer)
         {
-            prestigeModifier *= ((netWorth + gold) / 1e12);
+            PrestigeManager.Instance.AddPrestige();
 
             prestigeThreshold *= prestigeModifier * 2;
 
             StatsManager.totalPrestiges++;
             AchievementsManager.Instance.OnPrestige();
 
-            DeletePrestigeData();
             SaveGame();
+            SaveManager.SetString("prestige_load", "true");
+            DeletePrestigeData();
             SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
         }
         else

@@ -4,6 +4,7 @@ public class Assistant
     public static double[] baseSkill = new double[] { 30, 300, 3000, 30000, 300000, 3000000, 30000000, 300000000, 3000000000, 30000000000 };
 
     public static double PRICE_MULTIPLIER = 1.25;
+    public const int PERKS_QUANTITY_AND_RECIPES_TIERS_QUANTITY = 10;
 
     public Assistant(ForgeCraftEnumerations.ForgingLevel _level)
     {
