@@ -40,6 +40,7 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) => Engine.scenes.Add((name, build));
         public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
+        public static IReadOnlyList<string> GuiLabels => GUI.drawn;
         public static IEnumerable<GameObject> Roots() => Engine.objects.Where(g => !g.dead && g.transform._parent == null).ToList();
 
         public static void Frame()
@@ -402,6 +403,7 @@ namespace UnityEngine
             DG.Tweening.DOTween.Tick(Time.deltaTime, Time.unscaledDeltaTime);
             foreach (var c in others.ToList()) if (!c.dead && c is ITicking t) t.Tick();
             Each(M.LateUpdate, mb => mb.started);
+            GUI.drawn.Clear();
             Each(M.OnGUI, mb => mb.started);
             eof = true;
             RunCoroutines();

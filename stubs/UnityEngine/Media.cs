@@ -76,8 +76,9 @@ namespace UnityEngine
     }
     public static class GUI
     {
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        internal static readonly System.Collections.Generic.List<string> drawn = new System.Collections.Generic.List<string>();
+        public static void Label(Rect position, string text) => drawn.Add(text);
+        public static void Label(Rect position, string text, GUIStyle style) => drawn.Add(text);
     }
 }
 

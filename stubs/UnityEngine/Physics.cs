@@ -89,9 +89,10 @@ namespace UnityEngine
 
         static void Step(float dt)
         {
+            var bodies = Engine.others.OfType<Rigidbody>().Where(r => !r.dead && r.gameObject.activeInHierarchy).ToList();
+            if (bodies.Count == 0 && triggers.Count + contacts.Count == 0) return;
             var cols = Live().ToList();
             var owner = cols.ToDictionary(c => c, c => c.attachedRigidbody);
-            var bodies = Engine.others.OfType<Rigidbody>().Where(r => !r.dead && r.gameObject.activeInHierarchy).ToList();
             foreach (var rb in bodies)
             {
                 if (rb.isKinematic) { rb.dv = Vector3.zero; continue; }
