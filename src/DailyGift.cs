@@ -225,7 +225,7 @@ public class DailyGift : MonoBehaviour
                     giftLevel = 1;
                 }
 
-                if (giftClaimedDay == 365 && DateTime.IsLeapYear(DateTime.Now.Year) && giftClaimedDay + 1 != 366)
+                if (giftClaimedDay == 365 && DateTime.IsLeapYear(DateTime.Now.Year) && DateTime.Now.DayOfYear != 366 && DateTime.Now.DayOfYear != 1)
                 {
                     giftLevel = 1;
                 }
