@@ -318,6 +318,7 @@ public class EconomyTests
             Assert.Equal(1, StatsManager.totalPrestiges);
             Assert.Equal("Level 1", g.Text(Shop + "Perk4/ActiveText"));
             Assert.Equal("Level 1", g.Text(Shop + "Perk6/ActiveText"));
+            g.Do("tap Canvas/MenuBar/Btn4");
             Assert.True(On(g, Shop + "Perk4/ActiveText") && On(g, Shop + "Perk6/ActiveText"));
             Assert.EndsWith("Sell price: 341", g.Text(Rec + "Recipe0/Info"));
         }

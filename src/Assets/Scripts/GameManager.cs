@@ -2273,10 +2273,12 @@ public class GameManager : MonoBehaviour
         }
         if (bullMarketModifier > 0)
         {
+            perksPanels[4].Find("ActiveText").gameObject.SetActive(true);
             perksPanels[4].Find("ActiveText").GetComponent<Text>().text = string.Format(LocalizationText.GetText("Level"), bullMarketModifier);
         }
         if (extraBellowsModifier > 0)
         {
+            perksPanels[6].Find("ActiveText").gameObject.SetActive(true);
             perksPanels[6].Find("ActiveText").GetComponent<Text>().text = string.Format(LocalizationText.GetText("Level"), extraBellowsModifier);
         }
 
