@@ -16,22 +16,6 @@ public class EconomyTests
 
     static string Forge(Play g, int taps) => g.Do(Enumerable.Repeat("tap Canvas/ForgeButton", taps).ToArray());
 
-    static void Debug(Play g, params string[] buttons) => g.Do(new[] { "tap Canvas/Icons/MenuIcon", "tap Canvas/MenuPanel/Main/DebugButton" }
-        .Concat(buttons.Select(b => "tap Canvas/DebugPanel/" + b)).Concat(new[] { "tap Canvas/DebugPanel/Close", "tap Canvas/MenuPanel/Main/Close" }).ToArray());
-
-    // A new game through the tutorial: forge, skill, hire assistant 1, 50 gold by forging, the first Seller, recipe 0 to level 2.
-    static Play Tutorial()
-    {
-        var g = new Play();
-        Forge(g, 30);
-        g.Do("tap Canvas/MenuBar/Btn1", "tap " + Up + "Upgrade0/Upgrade", "tap " + Up + "Upgrade1/Upgrade");
-        Debug(g, "AddGold");
-        Forge(g, 15);
-        g.Do("tap Canvas/MenuBar/Btn3", "tap " + PU + "PowerUp0/Buy", "tap Canvas/MenuBar/Btn2", "tap " + Rec + "Recipe0/Upgrade");
-        Assert.StartsWith("Tutorial complete!", g.Text("Canvas/TutorialPanel/Text"));
-        return g;
-    }
-
     static bool On(Play g, string path) => g.Find(path).activeInHierarchy;
 
     static float Slider(Play g, string path) => g.Find(path).GetComponent<Slider>().value;
@@ -104,7 +88,7 @@ public class EconomyTests
     [Fact]
     public void Choosing_the_item_to_forge()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         g.Do("tap " + Rec + "Recipe1/Upgrade", "tap Canvas/Items/Item0");
         Assert.True(On(g, "Canvas/Items/Item0/ForgeThis"));
         Assert.False(On(g, "Canvas/Items/Item1/ForgeThis"));
@@ -122,7 +106,7 @@ public class EconomyTests
     [Fact]
     public void Recipes_are_bought_refused_when_gold_is_short_and_upgraded_by_the_multiplier()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         Assert.Equal(NoGold, Toast(g, "tap " + Rec + "Recipe2/Upgrade"));
         Assert.Equal("Level 0", g.Text(Rec + "Recipe2/Level"));
         Calm(g);
@@ -140,7 +124,7 @@ public class EconomyTests
         Assert.Equal("Level 12", g.Text(Rec + "Recipe0/Level"));
         Assert.Equal(gold - Sum(5 * 1.15, 1.15, 10), G, 6);
 
-        Debug(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         g.Do("tap " + Rec + "MultiPanel/x100", "tap " + Rec + "Recipe0/Upgrade");
         Assert.Equal("Level 112", g.Text(Rec + "Recipe0/Level"));
         g.Do("tap " + Rec + "MultiPanel/MAX", "wait 1");
@@ -167,7 +151,7 @@ public class EconomyTests
         Assert.Equal(gold + 10, G);
         Assert.False(On(g, "Canvas/Items/Item0/ReadyToSell"));
 
-        Debug(g, "AddGold");
+        g.Debug("AddGold");
         gold = G;
         g.Do("tap " + Up + "Upgrade1/Upgrade");
         Assert.Equal(gold - 75, G);
@@ -203,7 +187,7 @@ public class EconomyTests
     [Fact]
     public void Improvements_one_bought_then_all_that_are_affordable()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         g.Do("tap Canvas/MenuBar/Btn3");
         string total = g.Text(PU + "Unlockables").Split('/')[1];
         Assert.Equal("1/" + total, g.Text(PU + "Unlockables"));
@@ -217,7 +201,7 @@ public class EconomyTests
         g.Do("tap Canvas/MenuBar/Btn1");
         Assert.InRange(double.Parse(g.Text(Up + "Upgrade1/BuyPrice")), 75 * 0.775, 75 * 0.785);
 
-        Debug(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         g.Do("tap Canvas/MenuBar/Btn3");
         string toast = Toast(g, "tap " + PU + "BuyAll");
         Assert.StartsWith("Improvements bought: ", toast);
@@ -233,11 +217,11 @@ public class EconomyTests
     [Fact]
     public void Perks_spend_rubies_bull_market_extra_bellows_and_immediate_income()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         g.Do("tap Canvas/MenuBar/Btn4");
         Assert.Equal(NoRubies, Toast(g, "tap " + Shop + "Perk0/Buy"));
         Assert.False(On(g, Shop + "Perk0/ActiveText"));
-        Debug(g, "AddRubies");
+        g.Debug("AddRubies");
         g.Do("tap " + Shop + "Perk0/Buy");
         Assert.Equal("4950", g.Text("Canvas/TopBar/Rubies"));
         Assert.True(On(g, Shop + "Perk0/ActiveText"));
@@ -254,7 +238,7 @@ public class EconomyTests
         Assert.EndsWith("Sell price: 22", g.Text(Rec + "Recipe0/Info"));
         Assert.Equal("4680", g.Text("Canvas/TopBar/Rubies"));
 
-        Debug(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         g.Do("wait 3");
         Assert.Equal("Prestige: +2K% earnings", g.Text(Shop + "Prestige"));
         g.Do("tap " + Shop + "Perk6/Buy");
@@ -267,9 +251,9 @@ public class EconomyTests
     [Fact]
     public void Speed_up_skill_runs_time_faster_for_its_duration_then_cools_down()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         Assert.Contains("not interactable", g.Do("tap Canvas/SpeedUp"));
-        Debug(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         g.Do("tap Canvas/MenuBar/Btn3");
         g.Do(Buy(g, "Quick Hands"));
         Assert.Equal("x10", g.Text("Canvas/SpeedUp"));
@@ -295,11 +279,11 @@ public class EconomyTests
     [Fact]
     public void Prestige_starts_a_fresh_run_keeping_rubies_stats_perks_and_the_bonus()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         g.Do("tap Canvas/MenuBar/Btn4");
         Assert.Equal("You need a net worth of 10T to prestige", Toast(g, "tap " + Shop + "Prestige"));
         Assert.False(On(g, "Canvas/PrestigePanel"));
-        Debug(g, "AddRubies", "AddMuchGold");
+        g.Debug("AddRubies", "AddMuchGold");
         g.Do("tap " + Shop + "Perk4/Buy", "tap " + Shop + "Perk6/Buy", "tap " + Shop + "Prestige");
         Assert.EndsWith("Sell price: 22", g.Text(Rec + "Recipe0/Info"));
         Assert.Equal("Start over and earn 1K prestige?", g.Text("Canvas/PrestigePanel/Text"));
@@ -331,7 +315,7 @@ public class EconomyTests
     [Fact]
     public void Saving_by_double_Escape_and_idle_income_with_its_doubling_panel()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         Calm(g);
         Assert.Equal("Press back again to quit", Toast(g, "key Escape"));
         Assert.False(Host.QuitRequested);
@@ -376,9 +360,9 @@ public class EconomyTests
     [Fact]
     public void Forge_is_upgraded_after_thirty_item_upgrades()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         Assert.Equal("3.33%", g.Text("Canvas/ForgeLevel/Percent"));
-        Debug(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         g.Do("tap " + Rec + "MultiPanel/x10", "tap " + Rec + "Recipe0/Upgrade", "tap " + Rec + "Recipe0/Upgrade");
         Assert.Equal("70%", g.Text("Canvas/ForgeLevel/Percent"));
         Assert.Equal("Forge level 1", g.Text("Canvas/ForgeLevel/Level"));
@@ -394,8 +378,8 @@ public class EconomyTests
     [Fact]
     public void Multiplier_prices_are_geometric_sums_and_MAX_buys_the_most_affordable_count()
     {
-        using var g = Tutorial();
-        Debug(g, "AddMuchGold");
+        using var g = new Play().Tutorial();
+        g.Debug("AddMuchGold");
         g.Do("tap Canvas/MenuBar/Btn1");
         foreach (int n in new[] { 10, 100 })
         {
@@ -425,19 +409,19 @@ public class EconomyTests
     [Fact]
     public void Idle_income_with_and_without_double_profit_time()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         string Idle(int seconds)
         {
             g.Do("pause", "wait " + seconds, "resume", "wait 3");
             return g.Text("Canvas/Toast/Text");
         }
         Assert.Equal("While you were away you earned 300 gold", Idle(300));
-        Debug(g, "DoubleTime");
+        g.Debug("DoubleTime");
         float left = GameManager.Instance.doubleProfitTime;
         string part = Idle(300);
         Assert.InRange(double.Parse(part.Split(' ')[6]), 300 + left - 2.6, 300 + left - 2.4);
         Assert.True(GameManager.Instance.doubleProfitTime <= 0);
-        Debug(g, "AddRubies");
+        g.Debug("AddRubies");
         g.Do("tap Canvas/MenuBar/Btn4", "tap " + Shop + "Perk2/Buy");
         Assert.Equal("While you were away you earned 600 gold", Idle(300));
         Assert.InRange(GameManager.Instance.doubleProfitTime, 86400 - 310, 86400 - 300);
@@ -447,7 +431,7 @@ public class EconomyTests
     [Fact]
     public void Error_paths_short_of_gold_or_rubies_a_locked_recipe_and_an_unhired_assistant()
     {
-        using var g = Tutorial();
+        using var g = new Play().Tutorial();
         g.Do("tap Canvas/MenuBar/Btn1", "tap " + Up + "MultiPanel/x100");
         Assert.Equal(NoGold, Toast(g, "tap " + Up + "Upgrade0/Upgrade"));
         Assert.Equal(NoGold, Toast(g, "tap " + Up + "Upgrade1/Upgrade"));
@@ -459,7 +443,7 @@ public class EconomyTests
         g.Do("tap Canvas/MenuBar/Btn3");
         string bought = g.Text(PU + "Unlockables");
         Assert.Equal(NoGold, Toast(g, Buy(g, "Polished Finish")));
-        Debug(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         Assert.Equal("Hire this assistant first!", Toast(g, Buy(g, "Whetstone")));
         Assert.Equal("Buy this recipe first!", Toast(g, Buy(g, "Guild Charter")));
         Assert.Equal(bought, g.Text(PU + "Unlockables"));

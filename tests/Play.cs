@@ -34,6 +34,23 @@ public sealed class Play : IDisposable
     // Runs each command line; returns all they printed.
     public string Do(params string[] lines) => string.Concat(lines.Select(Commands.Execute));
 
+    // Taps the debug panel's buttons: the menu icon, Debug, each button, then closes both panels.
+    public string Debug(params string[] buttons) => Do(new[] { "tap Canvas/Icons/MenuIcon", "tap Canvas/MenuPanel/Main/DebugButton" }
+        .Concat(buttons.Select(b => "tap Canvas/DebugPanel/" + b)).Concat(new[] { "tap Canvas/DebugPanel/Close", "tap Canvas/MenuPanel/Main/Close" }).ToArray());
+
+    // Plays the tutorial through: forge, skill, hire assistant 1, 50 gold by forging, the first Seller, recipe 0 to level 2.
+    // Debug gold pays the upgrades; assistant 1 and its Seller then earn 1 gold/s.
+    public Play Tutorial()
+    {
+        Do(Enumerable.Repeat("tap Canvas/ForgeButton", 30).ToArray());
+        Do("tap Canvas/MenuBar/Btn1", "tap Canvas/ActionsPanel/UpgradesPanel/Upgrade0/Upgrade", "tap Canvas/ActionsPanel/UpgradesPanel/Upgrade1/Upgrade");
+        Debug("AddGold");
+        Do(Enumerable.Repeat("tap Canvas/ForgeButton", 15).ToArray());
+        Do("tap Canvas/MenuBar/Btn3", "tap Canvas/ActionsPanel/PowerUpsPanel/PowerUp0/Buy", "tap Canvas/MenuBar/Btn2", "tap Canvas/ActionsPanel/RecipesPanel/Recipe0/Upgrade");
+        Assert.StartsWith("Tutorial complete!", Text("Canvas/TutorialPanel/Text"));
+        return this;
+    }
+
     public string Text(string path) => Commands.Text(path);
 
     public GameObject Find(string path) => Commands.Find(path);

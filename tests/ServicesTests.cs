@@ -13,21 +13,6 @@ public class ServicesTests
 {
     const string Shop = "Canvas/ActionsPanel/ShopPanel/ScrollPanel/ScrollView/";
 
-    static void Cheat(Play g, params string[] buttons) =>
-        g.Do(new[] { "tap Canvas/Icons/MenuIcon", "tap Canvas/MenuPanel/Main/DebugButton" }.Concat(buttons.Select(b => "tap Canvas/DebugPanel/" + b))
-            .Concat(new[] { "tap Canvas/DebugPanel/Close", "tap Canvas/MenuPanel/Main/Close" }).ToArray());
-
-    // The tutorial's steps as README lists them (debug gold pays the upgrades); leaves assistant 1 and its Seller earning 1 gold/s.
-    static void Tutorial(Play g)
-    {
-        g.Do(Enumerable.Repeat("tap Canvas/ForgeButton", 30).ToArray());
-        Cheat(g, "AddGold");
-        g.Do("tap Canvas/MenuBar/Btn1", "tap Canvas/ActionsPanel/UpgradesPanel/Upgrade0/Upgrade", "tap Canvas/ActionsPanel/UpgradesPanel/Upgrade1/Upgrade");
-        g.Do(Enumerable.Repeat("tap Canvas/ForgeButton", 15).ToArray());
-        g.Do("tap Canvas/MenuBar/Btn3", "tap Canvas/ActionsPanel/PowerUpsPanel/PowerUp0/Buy", "tap Canvas/MenuBar/Btn2", "tap Canvas/ActionsPanel/RecipesPanel/Recipe0/Upgrade");
-        Assert.True(SaveManager.HasKey("Tutorial6"));
-    }
-
     // Leaves the saved clock keys as a run that exited at `exit` with the device uptime `uptime` would have.
     static void LeftAt(DateTime exit, double uptime)
     {
@@ -99,7 +84,7 @@ public class ServicesTests
         Assert.Contains("Canvas/Toast/Text: Not enough rubies!", g.Do("tap Canvas/MiniGamesPanel/Runner/Play"));
         Assert.Equal("main", Scene);
 
-        Cheat(g, "AddRubies");
+        g.Debug("AddRubies");
         MissionAhead(g, MT.RunnerScore, 60);
         g.Do("tap Canvas/Icons/MiniGamesIcon", "tap Canvas/MiniGamesPanel/Runner/Play");
         Assert.Equal("runner", Scene);
@@ -121,7 +106,7 @@ public class ServicesTests
     public void Jumper_jumps_scores_and_pays_gold_back_in_main()
     {
         using var g = new Play();
-        Cheat(g, "AddRubies");
+        g.Debug("AddRubies");
         MissionAhead(g, MT.JumperScore, 20);
         g.Do("tap Canvas/Icons/MiniGamesIcon", "tap Canvas/MiniGamesPanel/Jumper/Play");
         Assert.Equal("jumper", Scene);
@@ -140,7 +125,7 @@ public class ServicesTests
     public void Shop_grants_only_paid_purchases_and_restore_brings_the_perk_back()
     {
         using var g = new Play();
-        Tutorial(g);
+        g.Tutorial();
         g.Do("tap Canvas/MenuBar/Btn4");
         Assert.Equal("$0.99", g.Text(Shop + "BuyRubies01/Price"));
         Assert.Contains("Product ruby_pack_small purchase Failed", g.Do("tap " + Shop + "BuyRubies01", "tap " + Shop + "BuyTickets01", "tap " + Shop + "Perk5/Buy"));
@@ -160,7 +145,7 @@ public class ServicesTests
         Assert.Equal((500, 30, true), (SaveManager.GetInt("Rubies"), SaveManager.GetInt("AdTicketsQuantity"), SaveManager.HasKey("DoublePricesPerkActive")));
 
         using var fresh = new Play();
-        Tutorial(fresh);
+        fresh.Tutorial();
         UM_InAppPurchaseManager.SetPaidForTest(Purchaser.productID_perk_double);
         fresh.Do("tap Canvas/MenuBar/Btn4", "tap " + Shop + "Restore");
         Assert.Equal("Active", fresh.Text(Shop + "Perk5/ActiveText"));
@@ -176,7 +161,7 @@ public class ServicesTests
         g.Do("tap Canvas/Icons/MenuIcon");
         Assert.Contains("Leaderboards: no scores yet", g.Do("tap Canvas/MenuPanel/Main/Leaderboards"));
         g.Do("tap Canvas/MenuPanel/Main/Close");
-        Cheat(g, "AddGold");
+        g.Debug("AddGold");
         g.Do("wait 3", "tap Canvas/Icons/MenuIcon");
         var shown = g.Do("tap Canvas/MenuPanel/Main/Leaderboards");
         Assert.Contains("Leaderboard netWorthLeaderboard: Local Player 1000", shown);
@@ -187,7 +172,7 @@ public class ServicesTests
     public void Cloud_save_stores_a_snapshot_that_a_fresh_install_offers_and_loads()
     {
         using var g = new Play();
-        Cheat(g, "AddGold", "AddRubies");
+        g.Debug("AddGold", "AddRubies");
         g.Do("tap Canvas/Icons/MenuIcon");
         Assert.Contains("Canvas/Toast/Text: Cloud save is already on", g.Do("tap Canvas/MenuPanel/Main/CloudSave"));
         Assert.Contains("ActionGameSaveResult: Snapshot saved: ForgeCraft", g.Do("wait 30"));
@@ -208,7 +193,7 @@ public class ServicesTests
     public void Notifications_are_scheduled_on_pause_only_when_allowed_and_the_question_allows_them()
     {
         using var g = new Play();
-        Cheat(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         Assert.DoesNotContain("Notification ", g.Do("pause"));
         g.Launch();
         g.Do("wait 10");
@@ -243,7 +228,7 @@ public class ServicesTests
     public void Rate_prompt_and_IAP_question_come_through_the_notify_buttons()
     {
         using var g = new Play();
-        Cheat(g, "AddMuchGold");
+        g.Debug("AddMuchGold");
         g.Do("pause");
         g.Launch();
         g.Do("wait 300");
@@ -270,7 +255,7 @@ public class ServicesTests
     public void Ad_tickets_skip_the_idle_income_ad_and_the_ad_event_gift()
     {
         using var g = new Play();
-        Tutorial(g);
+        g.Tutorial();
         g.Do("pause", "wait 1000", "resume", "wait 3");
         Assert.Equal("While you were away you earned 1K gold!\nWatch an ad to double it?", g.Text("Canvas/IdleIncomePanel/Text"));
         g.Do("tap Canvas/IdleIncomePanel/Ticket");
@@ -341,7 +326,7 @@ public class ServicesTests
     public void Idle_time_comes_from_the_uptime_when_it_moved_on_else_from_the_wall_clock()
     {
         using var g = new Play();
-        Tutorial(g);
+        g.Tutorial();
         g.Do("pause");
         LeftAt(DateTime.Now.AddMinutes(-20), double.Parse(SaveManager.GetString("LastSavedUptime")));
         Assert.Contains("Canvas/Toast/Text: While you were away you earned 60 gold", g.Do("wait 60", "resume", "wait 3"));
@@ -380,11 +365,11 @@ public class ServicesTests
     public void The_game_save_round_trips_through_a_relaunch_and_unsaved_changes_are_lost()
     {
         using var g = new Play();
-        Cheat(g, "AddGold", "AddRubies");
+        g.Debug("AddGold", "AddRubies");
         g.Do("pause", "resume");
-        Cheat(g, "AddGold");
+        g.Debug("AddGold");
         g.Do("pause", "resume");
-        Cheat(g, "AddGold");
+        g.Debug("AddGold");
         Assert.Equal("3K", g.Text("Canvas/TopBar/Gold"));
         g.Launch();
         Assert.Equal(("2K", "5000"), (g.Text("Canvas/TopBar/Gold"), g.Text("Canvas/TopBar/Rubies")));
