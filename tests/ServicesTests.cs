@@ -166,6 +166,9 @@ public class ServicesTests
         var shown = g.Do("tap Canvas/MenuPanel/Main/Leaderboards");
         Assert.Contains("Leaderboard netWorthLeaderboard: Local Player 1000", shown);
         Assert.DoesNotContain("prestigeLeaderboard", shown);
+        g.Do("pause");
+        g.Launch();
+        Assert.Contains("WasLoggedInBefore True", g.Log);
     }
 
     [Fact]

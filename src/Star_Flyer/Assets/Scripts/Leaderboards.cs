@@ -25,10 +25,12 @@ public class Leaderboards : MonoBehaviour {
 
     void OnPlayerConnected() {
         Debug.Log("Player Connected");
+        SetAutoLogin(true);
     }
 
     void OnPlayerDisconnected() {
         Debug.Log("Player Disconnected");
+        SetAutoLogin(false);
     }
 
     // Use this for initialization
@@ -37,6 +39,7 @@ public class Leaderboards : MonoBehaviour {
             Authenticate();
         }
         StartCoroutine(CheckConnection());
+        StartCoroutine(LeaderboardsCoroutine());
     }
 
     private bool ShouldAutoLogin() {
