@@ -7,8 +7,8 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InExpo, OutExpo, InOutExpo, InBack, OutBack, InOutBack }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum Ease { Linear, OutSine, OutQuad, InExpo, InBack, OutBack }
+    public enum RotateMode { Fast, FastBeyond360 }
 
     public abstract class Tween
     {
@@ -16,7 +16,7 @@ namespace DG.Tweening
         internal float duration, elapsed;
         internal Ease ease = Ease.OutQuad;
         internal TweenCallback onComplete;
-        internal bool playing = true, started, completed, killed, inSequence;
+        internal bool playing = true, started, completed, killed;
         internal virtual void Startup() { }
         internal abstract void Apply(float p);
 
@@ -35,21 +35,11 @@ namespace DG.Tweening
             const float s = 1.70158f;
             switch (e)
             {
-                case Ease.InSine: return 1 - (float)Math.Cos(t * Math.PI / 2);
                 case Ease.OutSine: return (float)Math.Sin(t * Math.PI / 2);
-                case Ease.InOutSine: return -0.5f * ((float)Math.Cos(Math.PI * t) - 1);
-                case Ease.InQuad: return t * t;
                 case Ease.OutQuad: return -t * (t - 2);
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
-                case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: return (t - 1) * (t - 1) * (t - 1) + 1;
-                case Ease.InOutCubic: return t < 0.5f ? 4 * t * t * t : (t - 1) * (2 * t - 2) * (2 * t - 2) + 1;
                 case Ease.InExpo: return t == 0 ? 0 : (float)Math.Pow(2, 10 * (t - 1));
-                case Ease.OutExpo: return t == 1 ? 1 : 1 - (float)Math.Pow(2, -10 * t);
-                case Ease.InOutExpo: return t == 0 || t == 1 ? t : t < 0.5f ? 0.5f * (float)Math.Pow(2, 20 * t - 10) : 1 - 0.5f * (float)Math.Pow(2, -20 * t + 10);
                 case Ease.InBack: return t * t * ((s + 1) * t - s);
                 case Ease.OutBack: t -= 1; return t * t * ((s + 1) * t + s) + 1;
-                case Ease.InOutBack: { float s2 = s * 1.525f; t *= 2; if (t < 1) return 0.5f * t * t * ((s2 + 1) * t - s2); t -= 2; return 0.5f * (t * t * ((s2 + 1) * t + s2) + 2); }
                 default: return t;
             }
         }
@@ -86,7 +76,6 @@ namespace DG.Tweening
         public Sequence Append(Tween t)
         {
             DOTween.tweens.Remove(t);
-            t.inSequence = true;
             items.Add((duration, t));
             duration += t.duration;
             return this;

@@ -12,7 +12,6 @@ public class UM_InAppProduct
 public class UM_BillingConnectionResult
 {
     public bool isSuccess;
-    public string message;
 }
 
 public class UM_PurchaseResult
@@ -40,7 +39,7 @@ public class UM_InAppPurchaseManager
     public void Connect()
     {
         IsConnected = true;
-        OnServiceConnected?.Invoke(new UM_BillingConnectionResult { isSuccess = true, message = "connected" });
+        OnServiceConnected?.Invoke(new UM_BillingConnectionResult { isSuccess = true });
     }
 
     public bool IsProductPurchased(string id) => IsConnected && paid.Contains(id);

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using SA.Common.Pattern;
 using UnityEngine;
 
-public enum UM_ConnectionState { UNDEFINED, CONNECTING, CONNECTED, DISCONNECTED }
+public enum UM_ConnectionState { CONNECTED, DISCONNECTED }
 
 public class UM_GameServiceManager : Singleton<UM_GameServiceManager>
 {

@@ -218,7 +218,7 @@ namespace UnityEngine
             objects.Where(g => !g.dead && (inactive || g.activeInHierarchy)).SelectMany(g => new Object[] { g }.Concat(g.comps))
                 .Where(o => !o.dead && t.IsInstanceOfType(o)).ToList();
 
-        internal static T Instantiate<T>(T original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? at) where T : Object
+        internal static T Instantiate<T>(T original, Transform parent, (Vector3 pos, Quaternion rot) at) where T : Object
         {
             var src = original as GameObject ?? (original as Component)?.gameObject;
             if (src == null) { var a = (T)original.CloneRaw(); a.name = original.name + "(Clone)"; return a; }
@@ -231,9 +231,7 @@ namespace UnityEngine
                 root.name = src.name + "(Clone)";
                 foreach (var kv in map.ToList()) if (kv.Key is Component c && !(c is Transform)) Remap(c, (Component)kv.Value, map);
                 var rt = root.transform;
-                if (at != null) { rt.SetParent(parent, false); rt.position = at.Value.pos; rt.rotation = at.Value.rot; }
-                else if (parent == null || worldStays) { rt.position = src.transform.position; rt.rotation = src.transform.rotation; rt.SetParent(parent, true); }
-                else rt.SetParent(parent, false);
+                rt.SetParent(parent, false); rt.position = at.pos; rt.rotation = at.rot;
             }
             finally { suspend--; }
             if (!building && suspend == 0)

@@ -3,12 +3,12 @@ using System;
 
 namespace UnityEngine
 {
-    public class Font : Object { public Font() { } public Font(string name) { this.name = name; } }
+    public class Font : Object { public Font(string name) { this.name = name; } }
     public class Sprite : Object
     {
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
+    public enum TextureFormat { RGB24 = 3 }
     public class Texture2D : Object
     {
         public Texture2D(int width, int height) { }
@@ -30,7 +30,6 @@ namespace UnityEngine
         public float duration { get; set; } = 1;
         public bool isPlaying { get; private set; }
         public void Play() { if (!isPlaying) { isPlaying = true; left = duration; } }
-        public void Stop() { isPlaying = false; }
         void ITicking.Tick() { if (isPlaying && gameObject.activeInHierarchy && (left -= Time.deltaTime) <= 0) isPlaying = false; }
     }
 
@@ -38,21 +37,18 @@ namespace UnityEngine
     {
         float vol = 1;
         bool paused, playing;
-        float shot;
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
         public float time { get; set; }
-        public bool isPlaying => playing || shot > 0;
+        public bool isPlaying => playing;
         public void Play() { playing = true; paused = false; time = 0; }
         public void Pause() { if (playing) { playing = false; paused = true; } }
         public void UnPause() { if (paused) { playing = true; paused = false; } }
         public void Stop() { playing = paused = false; time = 0; }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1) => shot = Math.Max(shot, clip?.length ?? 0);
         void ITicking.Tick()
         {
             if (!enabled || !gameObject.activeInHierarchy) return;
-            shot -= Time.unscaledDeltaTime;
             if (!playing) return;
             time += Time.unscaledDeltaTime;
             float len = clip?.length ?? 0;
@@ -62,11 +58,10 @@ namespace UnityEngine
 
     public class SpriteRenderer : Behaviour
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { MiddleLeft }
     public class GUIStyleState { public Color textColor { get; set; } = new Color(0, 0, 0); }
     public class GUIStyle
     {
@@ -77,7 +72,6 @@ namespace UnityEngine
     public static class GUI
     {
         internal static readonly System.Collections.Generic.List<string> drawn = new System.Collections.Generic.List<string>();
-        public static void Label(Rect position, string text) => drawn.Add(text);
         public static void Label(Rect position, string text, GUIStyle style) => drawn.Add(text);
     }
 }
@@ -87,9 +81,5 @@ namespace UnityEngine.Audio { public class AudioMixer : Object { } }
 namespace UnityEngine.Serialization
 {
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class FormerlySerializedAsAttribute : Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-        public string oldName { get; }
-    }
+    public class FormerlySerializedAsAttribute : Attribute { }
 }

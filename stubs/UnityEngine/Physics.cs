@@ -5,25 +5,21 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-
     public class Rigidbody : Component
     {
         internal Vector3 dv;
         public Vector3 velocity { get; set; }
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
         public float mass { get; set; } = 1;
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        public void AddForce(Vector3 force)
         {
             float dt = Time.fixedDeltaTime;
-            dv += mode == ForceMode.Force ? force * (dt / mass) : mode == ForceMode.Acceleration ? force * dt : mode == ForceMode.Impulse ? force / mass : force;
+            dv += force * (dt / mass);
         }
     }
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody
         {
@@ -57,13 +53,11 @@ namespace UnityEngine
         Vector3 dir;
         public Vector3 direction { get => dir; set => dir = value.normalized; }
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-        public Vector3 GetPoint(float distance) => origin + dir * distance;
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
         public Transform transform => collider?.transform;
     }
@@ -75,7 +69,7 @@ namespace UnityEngine
         static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>(), triggers = new HashSet<(Collider, Collider)>();
         internal static void Reset() { acc = 0; contacts.Clear(); triggers.Clear(); gravity = new Vector3(0, -9.81f, 0); }
 
-        static IEnumerable<Collider> Live() => Engine.others.OfType<Collider>().Where(c => !c.dead && c.enabled && c.gameObject.activeInHierarchy);
+        static IEnumerable<Collider> Live() => Engine.others.OfType<Collider>().Where(c => !c.dead && c.gameObject.activeInHierarchy);
 
         internal static void Simulate()
         {
@@ -95,7 +89,6 @@ namespace UnityEngine
             var owner = cols.ToDictionary(c => c, c => c.attachedRigidbody);
             foreach (var rb in bodies)
             {
-                if (rb.isKinematic) { rb.dv = Vector3.zero; continue; }
                 var v = rb.velocity + rb.dv + (rb.useGravity ? gravity * dt : Vector3.zero);
                 rb.dv = Vector3.zero;
                 rb.velocity = v;
@@ -116,7 +109,7 @@ namespace UnityEngine
                             continue;
                         }
                         if (ox < -1e-3f || oy < -1e-3f || oz < -1e-3f) continue;
-                        if (ox > 0 && oy > 0 && oz > 0 && !rb.isKinematic)
+                        if (ox > 0 && oy > 0 && oz > 0)
                         {
                             int ax = ox <= oy && ox <= oz ? 0 : oy <= oz ? 1 : 2;
                             float pen = ax == 0 ? ox : ax == 1 ? oy : oz;
@@ -125,7 +118,7 @@ namespace UnityEngine
                             var v = rb.velocity;
                             if (Get(v, ax) * dir < 0) rb.velocity = v - Axis(ax, Get(v, ax));
                         }
-                        if (!rb.isKinematic || (owner[b] != null && !owner[b].isKinematic)) nc.Add(a.id < b.id ? (a, b) : (b, a));
+                        nc.Add(a.id < b.id ? (a, b) : (b, a));
                     }
             var oldT = triggers; var oldC = contacts;
             triggers = nt; contacts = nc;
@@ -165,7 +158,7 @@ namespace UnityEngine
                 }
                 if (t0 > t1 || ax < 0 || (any && t0 >= hitInfo.distance)) continue;
                 any = true;
-                hitInfo = new RaycastHit { collider = c, distance = t0, point = ray.GetPoint(t0) };
+                hitInfo = new RaycastHit { collider = c, distance = t0 };
             }
             return any;
         }
@@ -173,13 +166,11 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5;
         public float fieldOfView { get; set; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
         public float aspect => Screen.width / (float)Screen.height;
         public static Camera main => Engine.others.OfType<Camera>().FirstOrDefault(c => !c.dead && c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera"));
-        float HalfH(float z) => orthographic ? orthographicSize : z * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+        float HalfH(float z) => z * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             var r = Quaternion.Inverse(transform.rotation) * (p - transform.position); float h = HalfH(r.z);
@@ -195,7 +186,7 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 s)
         {
             var o = ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane));
-            return new Ray(o, orthographic ? transform.rotation * Vector3.forward : o - transform.position);
+            return new Ray(o, o - transform.position);
         }
     }
 }

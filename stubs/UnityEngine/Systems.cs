@@ -35,7 +35,7 @@ namespace UnityEngine
         public static int height { get; internal set; } = 1280;
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Stationary, Ended }
     public enum KeyCode { None = 0, Escape = 27 }
 
     public struct Touch
@@ -120,15 +120,9 @@ namespace UnityEngine
                 Esc(kv.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture))));
         }
         static void Set(string k, object v) { d[k] = v; Save(); }
-        public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
-        public static int GetInt(string key, int defaultValue = 0) => d.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => d.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => d.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => d.ContainsKey(key);
-        public static void DeleteKey(string key) { if (d.Remove(key)) Save(); }
-        public static void DeleteAll() { d.Clear(); Save(); }
     }
 
     public static class Resources
@@ -140,7 +134,6 @@ namespace UnityEngine
             for (int i = 0; i < all.Count; i++) a.SetValue(all[i], i);
             return (Object[])a;
         }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.FindAll(typeof(T), true).Cast<T>().ToArray();
     }
 
     public class AndroidJavaObject : IDisposable
@@ -162,8 +155,6 @@ namespace UnityEngine
         public string url { get; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
-        public string text => Encoding.UTF8.GetString(bytes);
-        public bool isDone => task.IsCompleted;
         public override bool keepWaiting => !task.Wait(TimeSpan.FromSeconds(Host.FrameTime));
         public WWW(string url) { this.url = url; task = Get(); }
         async Task Get()
@@ -201,7 +192,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) { int i = Index(sceneName); if (i >= 0) Engine.LoadScene(i, null); }
         public static void LoadScene(int sceneBuildIndex) => Engine.LoadScene(sceneBuildIndex, null);
         public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); int i = Index(sceneName); if (i >= 0) Engine.LoadScene(i, op); return op; }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation(); Engine.LoadScene(sceneBuildIndex, op); return op; }
         public static Scene GetActiveScene() => new Scene { buildIndex = Engine.activeScene, name = Engine.activeScene >= 0 ? Engine.scenes[Engine.activeScene].name : "" };
     }
 }
