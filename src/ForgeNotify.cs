@@ -102,9 +102,9 @@ public class ForgeNotify : MonoBehaviour
         buttonsVisible++;
     }
 
-    public IEnumerator DelayedSwipeIn(object obj)
+    public IEnumerator DelayedSwipeIn(System.Func<object> obj)
     {
-        yield return new WaitUntil(() =>{ return obj != null; });
+        yield return new WaitUntil(() =>{ return obj() != null; });
 
         SwipeIn();
     }

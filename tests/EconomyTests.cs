@@ -150,6 +150,9 @@ public class EconomyTests
         g.Do("tap Canvas/Items/Item0/ReadyToSell");
         Assert.Equal(gold + 10, G);
         Assert.False(On(g, "Canvas/Items/Item0/ReadyToSell"));
+        g.Do("wait 21", "tap Canvas/Items/SellAll");
+        Assert.Equal(gold + 20, G);
+        Assert.False(On(g, "Canvas/Items/Item0/ReadyToSell"));
 
         g.Debug("AddGold");
         gold = G;
@@ -284,7 +287,7 @@ public class EconomyTests
         Assert.Equal("You need a net worth of 10T to prestige", Toast(g, "tap " + Shop + "Prestige"));
         Assert.False(On(g, "Canvas/PrestigePanel"));
         g.Debug("AddRubies", "AddMuchGold");
-        g.Do("tap " + Shop + "Perk4/Buy", "tap " + Shop + "Perk6/Buy", "tap " + Shop + "Prestige");
+        g.Do("tap " + Shop + "Perk2/Buy", "tap " + Shop + "Perk4/Buy", "tap " + Shop + "Perk6/Buy", "tap " + Shop + "Prestige");
         Assert.EndsWith("Sell price: 22", g.Text(Rec + "Recipe0/Info"));
         Assert.Equal("Start over and earn 1K prestige?", g.Text("Canvas/PrestigePanel/Text"));
         g.Do("tap Canvas/PrestigePanel/No", "wait 1");
@@ -297,7 +300,7 @@ public class EconomyTests
             Assert.Equal("Level 1", g.Text(Rec + "Recipe0/Level"));
             Assert.Equal("Level 0", g.Text(Rec + "Recipe1/Level"));
             Assert.Equal("Hire", g.Text(Up + "Upgrade1/Upgrade"));
-            Assert.Equal("4250", g.Text("Canvas/TopBar/Rubies"));
+            Assert.Equal("4100", g.Text("Canvas/TopBar/Rubies"));
             Assert.Equal(taps, StatsManager.taps);
             Assert.Equal(1, StatsManager.totalPrestiges);
             Assert.Equal("Level 1", g.Text(Shop + "Perk4/ActiveText"));
@@ -307,6 +310,7 @@ public class EconomyTests
             Assert.EndsWith("Sell price: 341", g.Text(Rec + "Recipe0/Info"));
         }
         FreshRunWithKeptBonus();
+        Assert.Matches(@"Canvas/ForgeNotify/Button0/Time: 23:5\d:\d\d", g.Do("tap Canvas/ForgeNotify/Button0"));
         g.Do("pause");
         g.Launch();
         FreshRunWithKeptBonus();

@@ -555,7 +555,7 @@ public class GameManager : MonoBehaviour
 
         if (doubleProfitTime > 0)
         {
-            StartCoroutine(ForgeNotify.Instance.DelayedSwipeIn(forgeSwipeAllowed));
+            StartCoroutine(ForgeNotify.Instance.DelayedSwipeIn(() => forgeSwipeAllowed));
         }
 
         //Static variables has to bo zeroed manually
@@ -2653,17 +2653,7 @@ public class GameManager : MonoBehaviour
         {
             if (itemsToForgePanels[i].transform.Find("Slider").GetComponent<Slider>().value >= 1)
             {
-                itemsToForgePanels[i].transform.Find("Slider").GetComponent<Slider>().value = 0;
-                if (doubleProfitTime > 0)
-                {
-                    AddGold(itemsToForge[i].SellPrice, false, true);
-                }
-                else
-                {
-                    AddGold(itemsToForge[i].SellPrice);
-                }
-                RefreshGold();
-                SfxManager.Instance.PlayOpenCashSound();
+                SellForgeItem(i);
             }
         }
     }
