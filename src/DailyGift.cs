@@ -73,7 +73,7 @@ public class DailyGift : MonoBehaviour
         }
 
         giftClaimedDay = SaveManager.GetInt("GiftClaimedDay", 0);
-        giftLevel = SaveManager.GetInt("GiftLevel", 0);
+        giftLevel = SaveManager.GetInt("GiftLevel", 1);
 
         CheckDayCounterContinuity();
         checkAvailabilityCoroutine = StartCoroutine(CheckAvailability());
@@ -220,12 +220,13 @@ public class DailyGift : MonoBehaviour
             }
             else
             {
-                if (giftClaimedDay == 365 && !DateTime.IsLeapYear(DateTime.Now.Year) && DateTime.Now.DayOfYear != 1)
+                bool claimedInLeapYear = DateTime.IsLeapYear(DateTime.Now.DayOfYear > giftClaimedDay ? DateTime.Now.Year : DateTime.Now.Year - 1);
+                if (giftClaimedDay == 365 && !claimedInLeapYear && DateTime.Now.DayOfYear != 1)
                 {
                     giftLevel = 1;
                 }
 
-                if (giftClaimedDay == 365 && DateTime.IsLeapYear(DateTime.Now.Year) && DateTime.Now.DayOfYear != 366 && DateTime.Now.DayOfYear != 1)
+                if (giftClaimedDay == 365 && claimedInLeapYear && DateTime.Now.DayOfYear != 366)
                 {
                     giftLevel = 1;
                 }
@@ -254,6 +255,7 @@ public class DailyGift : MonoBehaviour
         giftImage.transform.Find("Image").gameObject.SetActive(false);
 
         giftClaimedDay = DateTime.Now.DayOfYear;
+        checkAvailabilityCoroutine = StartCoroutine(CheckAvailability());
 
         panel.Find((level + 1).ToString()).GetComponent<Button>().interactable = false;
         panel.Find((level + 1).ToString()).Find("Tick").gameObject.SetActive(true);

@@ -44,7 +44,8 @@ public class ForgeNotify : MonoBehaviour
         buttonsVisible = 0;
     }
 
-    public IEnumerator WaitForSwipeOut(float time)
+    // index: the button to swipe out; -1 takes the first one on screen
+    public IEnumerator WaitForSwipeOut(float time, int index = -1)
     {
         if(buttonsVisible <= 0)
         {
@@ -52,9 +53,10 @@ public class ForgeNotify : MonoBehaviour
             yield return null;
         }
         yield return new WaitForSecondsRealtime(time);
-        if (buttonsVisible > 0)
+        if (index < 0) index = System.Array.IndexOf(onScreenButtons, true);
+        if (buttonsVisible > 0 && index >= 0 && onScreenButtons[index])
         {
-            SwipeOut(0);
+            SwipeOut(index);
         }
     }
 
@@ -75,17 +77,17 @@ public class ForgeNotify : MonoBehaviour
     {
         int id = NextAvailableIndex();
 
-        
-        StartCoroutine(WaitForSwipeOut(GameManager.Instance.doubleProfitTime));
-
         if(id == -1)
         { return; }
+
+        StartCoroutine(WaitForSwipeOut(GameManager.Instance.doubleProfitTime, id));
         
         buttons[id].DOLocalMove(new Vector2(targetPoint.localPosition.x + buttonsVisible * 80, 0), 1).SetEase(Ease.OutBack);
         onScreenButtons[id] = true;
 
 
         int temp = id;
+        buttons[id].GetComponent<Button>().onClick.RemoveAllListeners();
         buttons[id].GetComponent<Button>().onClick.AddListener(() => {
 
             SfxManager.Instance.PlayGUITouch();

@@ -115,7 +115,7 @@ public class RunnerManager : MonoBehaviour
     {
         Vector3 screenPos = Camera.main.WorldToViewportPoint(gameObject.transform.position);
         bool onScreen = screenPos.z > 0 && screenPos.x > 0 && screenPos.x < 1 && screenPos.y > 0 && screenPos.y < 1;
-        if (!onScreen)
+        if (!onScreen && !gameOverPanel.gameObject.activeSelf)
         {
             StartCoroutine(Freeze());
             GameOverScreen();

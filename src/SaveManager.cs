@@ -108,7 +108,14 @@ public class SaveManager : MonoBehaviour
     {
         if (PlayerPrefs.HasKey("save"))
         {
-            _saveData = FromBytes(Convert.FromBase64String(PlayerPrefs.GetString("save")));
+            try
+            {
+                _saveData = FromBytes(Convert.FromBase64String(PlayerPrefs.GetString("save")));
+            }
+            catch (Exception)   // a corrupt save or one of another format: start anew
+            {
+                _saveData = new SaveData();
+            }
         }
         else
         {

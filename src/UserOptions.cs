@@ -250,7 +250,7 @@ public class SettingsMenu : MonoBehaviour
     {
         while (true)
         {
-            if (Leaderboards.Instance.IsConnected)
+            if (Leaderboards.Instance != null && Leaderboards.Instance.IsConnected)
             {
                 RefreshCloudSaveBackground(true);
                 TimeSpan span = (System.DateTime.Now).Subtract(CloudSaveManager.Instance.lastTimeSaved);
@@ -275,7 +275,7 @@ public class SettingsMenu : MonoBehaviour
 
     private void RefreshLastCloudSaveInfoOnce()
     {
-        if (Leaderboards.Instance.IsConnected)
+        if (Leaderboards.Instance != null && Leaderboards.Instance.IsConnected)
         {
             RefreshCloudSaveBackground(true);
             TimeSpan span = (System.DateTime.Now).Subtract(CloudSaveManager.Instance.lastTimeSaved);

@@ -215,6 +215,14 @@ public class EconomyTests
         Assert.DoesNotContain(SaveManager._saveData.PowerUps, p => !p.IsBought && p.Price <= G
             && (p.AffectedIndex < 0 || p.IsAvailable(gm.ownedAssistants[p.AffectedIndex].Hired, gm.itemsToForge[p.AffectedIndex].Unlocked)));
         Assert.Equal("No improvements you can afford", Toast(g, "tap " + PU + "BuyAll"));
+
+        // The all-items sell price bonus is kept for a recipe still locked at a relaunch.
+        double bonus = SaveManager._saveData.PowerUps.Where(p => p.IsBought && p.Type == ForgeCraftEnumerations.PowerUpType.AllItemsSellPriceMultiplier)
+            .Aggregate(1.0, (m, p) => m * p.Value);
+        g.Do("pause");
+        g.Launch();
+        g.Do("tap Canvas/MenuBar/Btn2", "tap " + Rec + "Recipe1/Upgrade");
+        Assert.EndsWith("Sell price: " + (216 * bonus).Format(), g.Text(Rec + "Recipe1/Info"));
     }
 
     [Fact]
@@ -408,6 +416,12 @@ public class EconomyTests
         Assert.Equal("Upgr.\nx0", g.Text(Up + "Upgrade1/Upgrade"));
         Assert.Equal(NoGold, Toast(g, "tap " + Up + "Upgrade1/Upgrade"));
         Assert.StartsWith($"Level {1 + a}, ", g.Text(Up + "Upgrade1/SkillValue"));
+        // Slid down and back up by the menu button, MAX counts the new gold again.
+        g.Do("tap Canvas/MenuBar/Btn2", "tap Canvas/MenuBar/Slide", "wait 1");
+        string count = g.Text(Rec + "Recipe0/Upgrade");
+        g.Debug("AddMuchGold");
+        g.Do("tap Canvas/MenuBar/Slide", "wait 1");
+        Assert.NotEqual(count, g.Text(Rec + "Recipe0/Upgrade"));
     }
 
     [Fact]
@@ -430,6 +444,9 @@ public class EconomyTests
         Assert.Equal("While you were away you earned 600 gold", Idle(300));
         Assert.InRange(GameManager.Instance.doubleProfitTime, 86400 - 310, 86400 - 300);
         Assert.Equal("2/s", g.Text("Canvas/TopBar/GPS"));
+        // Good Tools (x3) and Frenzy (x7777 for 14 s): each second is paid once, 14 s at both and the rest at x3, all doubled.
+        g.Do("tap " + Shop + "Perk1/Buy", "tap " + Shop + "Perk3/Buy");
+        Assert.InRange(double.Parse(Idle(300).Split(' ')[6].TrimEnd('K')), 2 * (13 * 3 * 7777 + 287 * 3) / 1e3, 2 * (14 * 3 * 7777 + 286 * 3) / 1e3);
     }
 
     [Fact]

@@ -217,6 +217,11 @@ public class ProgressTests
         Assert.True(Shown(g, "Canvas/ForgeNotify/Button0/Text"));
         g.Do("wait 12");
         Assert.False(Shown(g, "Canvas/ForgeNotify/Button0"));
+        // A second grant while button 0 is out comes on button 1, which goes when its time is up.
+        g.Do("tap Canvas/DebugPanel/DoubleTime", "wait 5", "tap Canvas/DebugPanel/DoubleTime", "wait 1");
+        Assert.True(Shown(g, "Canvas/ForgeNotify/Button1"));
+        g.Do("wait 20");
+        Assert.False(Shown(g, "Canvas/ForgeNotify/Button1"));
     }
 
     [Fact]
@@ -273,6 +278,12 @@ public class ProgressTests
         g.Do("tap Canvas/MenuBar/Btn4", "wait 1");
         Assert.False(Shown(g, Act + "ShopPanel"));
         g.Do("tap Canvas/MenuBar/Slide", "wait 1");
+        Assert.True(Shown(g, Act + "ShopPanel"));
+        float settle = Commands.Settle;
+        Commands.Settle = 0.4f; // down and straight back up, before the half second the panel's hiding waits
+        try { g.Do("tap Canvas/MenuBar/Slide", "tap Canvas/MenuBar/Slide"); }
+        finally { Commands.Settle = settle; }
+        g.Do("wait 1");
         Assert.True(Shown(g, Act + "ShopPanel"));
         g.Do("swipe 360 1000 360 300", "wait 1");
         Assert.False(Shown(g, Act + "ShopPanel"));

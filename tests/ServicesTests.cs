@@ -36,6 +36,8 @@ public class ServicesTests
     static string Scene => SceneManager.GetActiveScene().name;
     static int Score(Play g) => int.Parse(g.Text("Canvas/Score").Split(' ').Last());
     static Vector3 Player(Play g) => g.Find("Player").transform.position;
+    static int Routines() => ((System.Collections.ICollection)typeof(Host).Assembly.GetType("UnityEngine.Engine")
+        .GetField("coroutines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Count;
     static Vector3[] Obstacles() => Host.Roots().Where(r => r.name == "Obstacle(Clone)").Select(r => r.transform.position).ToArray();
 
     // Runner: banks away from obstacles in its lane until it has scored `passes`, then runs on until one blocks it.
@@ -86,6 +88,7 @@ public class ServicesTests
 
         g.Debug("AddRubies");
         MissionAhead(g, MT.RunnerScore, 60);
+        g.Do("tap Canvas/Icons/MenuIcon", "slide Canvas/MenuPanel/Main/Music/Switch 0", "tap Canvas/MenuPanel/Main/Close");
         g.Do("tap Canvas/Icons/MiniGamesIcon", "tap Canvas/MiniGamesPanel/Runner/Play");
         Assert.Equal("runner", Scene);
         Assert.Equal(4997, SaveManager.GetInt("Rubies"));
@@ -99,7 +102,14 @@ public class ServicesTests
         Assert.True(score >= 3, "scored " + score);
         Assert.Equal("Game over!", g.Text("Canvas/GameOverPanel/Outcome"));
         Assert.Equal($"Gold: {score * 24}", g.Text("Canvas/GameOverPanel/Gold"));
+        int routines = Routines();
+        g.Do("wait 1");
+        Assert.InRange(Routines() - routines, -2, 2); // the game ends once, not again each frame
         BackInMain(g, score, score * 24, 17, "Score 60 in Runner");
+        // The music muted through the mini-game plays again when switched on.
+        g.Do("tap Canvas/MissionsPanel/Close", "tap Canvas/Icons/MenuIcon", "slide Canvas/MenuPanel/Main/Music/Switch 1");
+        var music = g.Find("AudioManager").GetComponent<AudioSource>();
+        Assert.True(music.isPlaying && music.volume > 0);
     }
 
     [Fact]
@@ -377,6 +387,11 @@ public class ServicesTests
         g.Launch();
         Assert.Equal(("2K", "5000"), (g.Text("Canvas/TopBar/Gold"), g.Text("Canvas/TopBar/Rubies")));
         Assert.Equal("2000", SaveManager.FromBytes(Convert.FromBase64String(PlayerPrefs.GetString("save"))).Strings.GetValue("Gold"));
+        // A stored save that can't be read starts a new game.
+        PlayerPrefs.SetString("save", "not a save");
+        PlayerPrefs.Save();
+        g.Launch();
+        Assert.Equal("0", g.Text("Canvas/TopBar/Gold"));
     }
 
     [Fact]

@@ -206,19 +206,19 @@ public class MissionManager : MonoBehaviour
 
   private void Start()
   {
-    if (SaveManager.HasKey("MissionsDispensed")) missionsDispensed = SaveManager.GetInt("MissionsDispensed");
-    else
-    {
-      SetupAvailableMissions();
-      missionsDispensed = 0;
-    }
-
     if (SaveManager.HasKey("MissionNamesCounter0"))
       for (var i = 0; i < namesCounter.Length; i++)
         namesCounter[i] = SaveManager.GetInt($"MissionNamesCounter{i}");
     else
       for (var i = 0; i < namesCounter.Length; i++)
         namesCounter[i] = 1;
+
+    if (SaveManager.HasKey("MissionsDispensed")) missionsDispensed = SaveManager.GetInt("MissionsDispensed");
+    else
+    {
+      SetupAvailableMissions();
+      missionsDispensed = 0;
+    }
 
     currentIDs = new int[MISSIONS_NUMBER];
     finishedMissions = 0;

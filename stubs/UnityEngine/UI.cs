@@ -43,7 +43,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current => Alive(live) ? live : fallback ?? (fallback = new EventSystem());
         internal static void Reset() => live = null;
         void OnEnable() => live = this;
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
         public bool IsPointerOverGameObject(int pointerId)
         {
             if (Input.touchCount == 0) return false;

@@ -619,11 +619,11 @@ public class GameManager : MonoBehaviour
                 SaveManager.SetString(string.Format("ItemsToForge{0}SellPrice", i + 1), itemsToForge[i].SellPriceSet.ToString());
                 SaveManager.SetString(string.Format("ItemsToForge{0}BuyPrice", i + 1), itemsToForge[i].BuyPriceSet.ToString());
                 SaveManager.SetString(string.Format("ItemsToForge{0}DurabilityPowerUpsMultiplier", i + 1), itemsToForge[i].DurabilityPowerUpsMultiplier.ToString());
-                SaveManager.SetString(string.Format("ItemsToForge{0}SellPricePowerUpsMultiplier", i + 1), itemsToForge[i].SellPricePowerUpsMultiplier.ToString());
                 SaveManager.SetString(string.Format("ItemsToForge{0}BuyPricePowerUpsMultiplier", i + 1), itemsToForge[i].BuyPricePowerUpsMultiplier.ToString());
                 SaveManager.SetString(string.Format("ItemsToForge{0}Unlocked", i + 1), "true");
                 SaveManager.SetFloat(string.Format("ItemsToForge{0}SliderValue", i + 1), itemsToForgePanels[i].transform.Find("Slider").GetComponent<Slider>().value);
             }
+            SaveManager.SetString(string.Format("ItemsToForge{0}SellPricePowerUpsMultiplier", i + 1), itemsToForge[i].SellPricePowerUpsMultiplier.ToString());
 
         }
 
@@ -872,6 +872,7 @@ public class GameManager : MonoBehaviour
             else
             {
                 itemsToForge[i] = new ForgeItem((ForgeCraftEnumerations.ForgingLevel)i, false, 0);
+                itemsToForge[i].SellPricePowerUpsMultiplier = Convert.ToDouble(SaveManager.GetString(string.Format("ItemsToForge{0}SellPricePowerUpsMultiplier", i + 1), "1"));
             }
         }
 
@@ -1056,10 +1057,10 @@ public class GameManager : MonoBehaviour
                 SaveManager.DeleteKey(string.Format("ItemsToForge{0}BuyPrice", i + 1));
                 SaveManager.DeleteKey(string.Format("ItemsToForge{0}Unlocked", i + 1));
                 SaveManager.DeleteKey(string.Format("ItemsToForge{0}DurabilityPowerUpsMultiplier", i + 1));
-                SaveManager.DeleteKey(string.Format("ItemsToForge{0}SellPricePowerUpsMultiplier", i + 1));
                 SaveManager.DeleteKey(string.Format("ItemsToForge{0}BuyPricePowerUpsMultiplier", i + 1));
                 SaveManager.DeleteKey(string.Format("ItemsToForge{0}SliderValue", i + 1));
             }
+            SaveManager.DeleteKey(string.Format("ItemsToForge{0}SellPricePowerUpsMultiplier", i + 1));
         }
 
         for (int i = 0; i < ownedAssistants.Length; i++)
@@ -1217,8 +1218,9 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        //Let's do the loops
-        for (int i = 0; i < perkTime && (i < perk4Time && (idleTime > 0 || doubleProfitTime > 0)); i++)
+        //Let's do the loops; the single-perk loops go on from the seconds the combined loop has paid
+        int paid = 0;
+        for (; paid < perkTime && (paid < perk4Time && (idleTime > 0 || doubleProfitTime > 0)); paid++)
         {
             if (doubleProfitTime > 0)
             {
@@ -1245,7 +1247,7 @@ public class GameManager : MonoBehaviour
             }
 
         }
-        for (int i = 0; i < perk4Time && (idleTime > 0 || doubleProfitTime > 0); i++)
+        for (int i = paid; i < perk4Time && (idleTime > 0 || doubleProfitTime > 0); i++)
         {
             if (doubleProfitTime > 0)
             {
@@ -1270,7 +1272,7 @@ public class GameManager : MonoBehaviour
                 idleTime--;
             }
         }
-        for (int i = 0; i < perkTime && (idleTime > 0 || doubleProfitTime > 0); i++)
+        for (int i = paid; i < perkTime && (idleTime > 0 || doubleProfitTime > 0); i++)
         {
             if (doubleProfitTime > 0)
             {

@@ -32,6 +32,7 @@ public class NetworkHandler : MonoBehaviour {
 			} else {
 				isConnected = false;
 			}
+			www.Dispose ();
 			
 			if (isConnected) {
 				yield return new WaitForSeconds (3 * 60);

@@ -18,7 +18,7 @@ public class TouchManager : MonoBehaviour
             RaycastHit hit;
             if (Physics.Raycast(Camera.main.ScreenPointToRay(touch.position), out hit))
             {
-                OnPlayerTouch(hit.transform, EventSystem.current != null && EventSystem.current.IsPointerOverGameObject());
+                OnPlayerTouch(hit.transform, EventSystem.current != null && EventSystem.current.IsPointerOverGameObject(touch.fingerId));
             }
         }
     }

@@ -6,7 +6,7 @@ public class GestureSlideController : MonoBehaviour
     private static float LENGTH_THRESHOLD;
     private static float MINIMAL_SLIDE_DOWN_Y;
     private static float MINIMAL_SLIDE_UP_Y;
-    private static Vector2 upperRightCornerPosition = new Vector2(Screen.width, Screen.height);
+    private static Vector2 upperRightCornerPosition;
 
     public static Vector2 slideDownTouchStartPosition;
     public static Vector2 slideDownTouchEndPosition;
@@ -19,6 +19,7 @@ public class GestureSlideController : MonoBehaviour
     void Start()
     {
         slideAvailable = false;
+        upperRightCornerPosition = new Vector2(Screen.width, Screen.height);
         slideDownTouchEndPosition = upperRightCornerPosition;
         slideUpTouchEndPosition = Vector2.zero;
         LENGTH_THRESHOLD = Screen.height / 4.0f;
@@ -64,8 +65,8 @@ public class GestureSlideController : MonoBehaviour
                     if(DetectProperSlideUp() && CheckIfNoPanelsActive())
                     {
                         MenuButtons.Instance.Slide();
-                        slideDownTouchStartPosition = upperRightCornerPosition;
-                        slideDownTouchEndPosition = Vector2.zero;
+                        slideUpTouchStartPosition = upperRightCornerPosition;
+                        slideUpTouchEndPosition = Vector2.zero;
                     }
                 }
             }

@@ -8,6 +8,7 @@ public class IdleTimer : MonoBehaviour
     {
         AndroidJavaObject jo = new AndroidJavaObject("android.os.SystemClock");
         long elapsedRealtimeMilliSeconds = jo.CallStatic<long>("elapsedRealtime");
+        jo.Dispose();
         long elapsedRealtime = elapsedRealtimeMilliSeconds / 1000;
         return Convert.ToDouble(elapsedRealtime);
     }

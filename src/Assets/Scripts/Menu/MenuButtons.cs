@@ -29,7 +29,7 @@ public class MenuButtons : MonoBehaviour
     private float menuButtonDownPosY;
     private float ratio;
     private bool rBlink, iBlink, pBlink, sliding;
-    Coroutine tut1, tut2;
+    Coroutine tut1, tut2, tut3;
     [HideInInspector]
     public bool prestigeBlinkOnCurrentRun = false;
 
@@ -104,11 +104,11 @@ public class MenuButtons : MonoBehaviour
         {
             if (GameManager.MaxRefresherCoroutine == null)
             {
-                if (IsForgePanelActive() || IsRecipesPanelActive())
+                if (actualPanel == forgePanel || actualPanel == recipesPanel)
                 {
                     if (GameManager.Instance.currentUpgradeMultiplier == ForgeCraftEnumerations.UpgradeMultiplier.MAX)
                     {
-                        GameManager.MaxRefresherCoroutine = StartCoroutine(GameManager.Instance.MaxUpgradeMultiplierRefresher(IsForgePanelActive() ? true : false));
+                        GameManager.MaxRefresherCoroutine = StartCoroutine(GameManager.Instance.MaxUpgradeMultiplierRefresher(actualPanel == forgePanel ? true : false));
                     }
                 }
             }
@@ -152,7 +152,10 @@ public class MenuButtons : MonoBehaviour
     IEnumerator DeactivatePanel()
     {
         yield return new WaitForSeconds(0.5f);
-        actualPanel.SetActive(false);
+        if (menusPanelDown)
+        {
+            actualPanel.SetActive(false);
+        }
     }
 
     IEnumerator SlidingController()
@@ -434,16 +437,16 @@ public class MenuButtons : MonoBehaviour
 
     public void PBB()
     {
-        tut2 = StartCoroutine(PowerUpsButtonBlink());
+        tut3 = StartCoroutine(PowerUpsButtonBlink());
         pBlink = true;
     }
 
     public void StopPBB()
     {
         pBlink = false;
-        if (tut2 != null)
+        if (tut3 != null)
         {
-            StopCoroutine(tut2);
+            StopCoroutine(tut3);
         }
         btn3.GetComponent<Image>().color = Color.white;
     }

@@ -48,7 +48,7 @@ public class MiniGames : MonoBehaviour
         }
 
         System.DateTime currentTime = System.DateTime.Now;
-        if (exitTime.Day != currentTime.Day)
+        if (exitTime.Date != currentTime.Date)
         {
             if (!IdleTimer.IsHacked())
             {

@@ -62,6 +62,7 @@ public class AudioManager : MonoBehaviour
             return;
 
         }
+        musicAudioSource.Stop();
     }
 
 
@@ -91,11 +92,13 @@ public class AudioManager : MonoBehaviour
             StopAllCoroutines();
             if (musicAudioSource.time != 0)
             {
+                musicAudioSource.volume = 0.5f;
                 musicAudioSource.UnPause();
             }
             else if (play)
             {
-                PlayMainClip();
+                if (musicAudioSource.clip == minigameClip) PlayMinigameClip();
+                else PlayMainClip();
             }
         }
     }

@@ -81,7 +81,7 @@ public class CloudSaveManager : MonoBehaviour
                 convertedDate = convertedDate.AddMilliseconds(snapshot.meta.LastModifiedTimestamp);
                 TimeSpan ts = DateTime.UtcNow.Subtract(convertedDate);
                 FindObjectOfType<CloudSavePanel>().ShowCloudSavePanel(CloudSaveData, ts);
-                lastTimeSaved = convertedDate;
+                lastTimeSaved = convertedDate.ToLocalTime();
             }
         }
         else
@@ -228,7 +228,7 @@ public class CloudSaveManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            Debug.LogError("error saving to cloud! " + e.Data);
+            Debug.LogError("error saving to cloud! " + e.Message);
         }
 
     }
