@@ -71,7 +71,7 @@ public class ForgeManager : MonoBehaviour
         upgradeFactor = (SaveManager.GetInt("ForgeUpgradeFactor", 0) == 0) ? UPGRADE_THRESHOLDS[0] : SaveManager.GetInt("ForgeUpgradeFactor", 0);
 
 
-        if (forgeLevel < 9)
+        if (forgeLevel < FORGE_MAX_LEVEL)
         {
             RefreshSlider(itemsUpgradedOnThisRun);
         }
@@ -118,7 +118,7 @@ public class ForgeManager : MonoBehaviour
 
     public void OnItemUpgraded()
     {
-        if (forgeLevel == 9)
+        if (forgeLevel == FORGE_MAX_LEVEL)
         {
             return;
         }
@@ -160,7 +160,7 @@ public class ForgeManager : MonoBehaviour
 
         GameManager.Instance.RefreshRecipes();
 
-        if (forgeLevel == 9)
+        if (forgeLevel == FORGE_MAX_LEVEL)
         {
             slider.value = 1;
             percentInfo.text = "100%";

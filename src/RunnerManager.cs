@@ -182,9 +182,9 @@ public class RunnerManager : MonoBehaviour
 
     private void GameOverScreen()
     {
-        if (GameManager.GoldPerSecondWithoutSellers < 5)
+        if (GameManager.GoldPerSecondWithoutSellers < PRIZE_THRESHOLD)
         {
-            wonGold = 5d * score * 4.8;
+            wonGold = PRIZE_THRESHOLD * score * 4.8;
         }
         else
         {

@@ -90,9 +90,9 @@ public class SettingsMenu : MonoBehaviour
         languagePanel.Find("Image").GetComponent<Image>().sprite = flags[index];
     }
 
-    private void RefreshLanguageBG(string s_index)
+    private void RefreshLanguageBG(string language)
     {
-        switch (s_index)
+        switch (language)
         {
             case "English":
                 languagePanel.Find("Image").GetComponent<Image>().sprite = flags[0];
@@ -225,7 +225,7 @@ public class SettingsMenu : MonoBehaviour
         GameManager.Instance.RefreshRecipes();
         StartCoroutine(MenuButtons.Instance.RefreshRubiesPackInfo(0.25f));
 
-        for (int i = 0; i < 10; i += 1)
+        for (int i = 0; i < Assistant.PERKS_QUANTITY_AND_RECIPES_TIERS_QUANTITY; i += 1)
         {
             GameManager.Instance.RefreshAssistant(i);
             GameManager.Instance.RefreshRecipeButtonsTexts(i);
@@ -236,7 +236,7 @@ public class SettingsMenu : MonoBehaviour
         DailyGift.Instance.RefreshGifts();
         MissionManager.Instance.OnChangeLanguage();
         AchievementsManager.Instance.OnLanguageChange();
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < MissionManager.MISSIONS_NUMBER; i++)
         {
             MissionManager.Instance.RefreshMissionInfo(i, true);
         }

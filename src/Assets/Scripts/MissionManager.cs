@@ -360,34 +360,34 @@ public class MissionManager : MonoBehaviour
     switch (type)
     {
       case ForgeCraftEnumerations.MissionType.MakeGold:
-        var holder1 = GameManager.GoldPerSecondWithoutSellers > 2 ? GameManager.GoldPerSecondWithoutSellers : 2;
-        var modifier1 =
+        var makeGoldBase = GameManager.GoldPerSecondWithoutSellers > 2 ? GameManager.GoldPerSecondWithoutSellers : 2;
+        var makeGoldModifier =
           60 * 60 * 4 * ((StatsManager.missionsCompleted > NON_DYNAMIC_MISSIONS)
                           ? StatsManager.missionsCompleted / (double) NON_DYNAMIC_MISSIONS
                           : 1);
-        threshold = holder1 * modifier1;
+        threshold = makeGoldBase * makeGoldModifier;
         currentMissions[index] = new Mission(type, threshold, GetNextStringNameIndex((int) type));
         break;
       case ForgeCraftEnumerations.MissionType.SpendGold:
-        var holder2 = GameManager.GoldPerSecondWithoutSellers > 2 ? GameManager.GoldPerSecondWithoutSellers : 2;
-        var modifier2 =
+        var spendGoldBase = GameManager.GoldPerSecondWithoutSellers > 2 ? GameManager.GoldPerSecondWithoutSellers : 2;
+        var spendGoldModifier =
           60 * 60 * 3 * ((StatsManager.missionsCompleted > NON_DYNAMIC_MISSIONS)
                           ? StatsManager.missionsCompleted / (double) NON_DYNAMIC_MISSIONS
                           : 1);
-        threshold = holder2 * modifier2;
+        threshold = spendGoldBase * spendGoldModifier;
         currentMissions[index] = new Mission(type, threshold, GetNextStringNameIndex((int) type));
         break;
       case ForgeCraftEnumerations.MissionType.ReachGPS:
-        var holder3 = GameManager.Instance.goldPerSec > 2 ? GameManager.Instance.goldPerSec : 2;
-        threshold = holder3 * 5 * ((StatsManager.missionsCompleted > NON_DYNAMIC_MISSIONS)
+        var gpsBase = GameManager.Instance.goldPerSec > 2 ? GameManager.Instance.goldPerSec : 2;
+        threshold = gpsBase * 5 * ((StatsManager.missionsCompleted > NON_DYNAMIC_MISSIONS)
                                      ? StatsManager.missionsCompleted / (double) NON_DYNAMIC_MISSIONS
                                      : 1);
         currentMissions[index] =
           new Mission(type, threshold, GetNextStringNameIndex((int) type), GameManager.Instance.goldPerSec);
         break;
       case ForgeCraftEnumerations.MissionType.ReachNetWorth:
-        var holder4 = GameManager.Instance.GetWorth() > 1000 ? GameManager.Instance.GetWorth() : 1000;
-        threshold = holder4 * 4 * ((StatsManager.missionsCompleted > NON_DYNAMIC_MISSIONS)
+        var worthBase = GameManager.Instance.GetWorth() > 1000 ? GameManager.Instance.GetWorth() : 1000;
+        threshold = worthBase * 4 * ((StatsManager.missionsCompleted > NON_DYNAMIC_MISSIONS)
                                      ? StatsManager.missionsCompleted / (double) NON_DYNAMIC_MISSIONS
                                      : 1);
         currentMissions[index] =
@@ -466,7 +466,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.Tap, thresholds.Dequeue() * 100,
-        GetNextStringNameIndex(7)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.Tap)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -480,7 +480,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.Forge, thresholds.Dequeue() * 10,
-        GetNextStringNameIndex(1)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.Forge)));
     // start times ten
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
@@ -495,7 +495,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.PlayFor, thresholds.Dequeue(),
-        GetNextStringNameIndex(12)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.PlayFor)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -509,7 +509,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.UseSkill, thresholds.Dequeue(),
-        GetNextStringNameIndex(11)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.UseSkill)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -524,7 +524,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.CoverDistance, thresholds.Dequeue(),
-        GetNextStringNameIndex(10)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.CoverDistance)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -538,7 +538,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.JumperScore, thresholds.Dequeue(),
-        GetNextStringNameIndex(9)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.JumperScore)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -552,7 +552,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.RunnerScore, thresholds.Dequeue(),
-        GetNextStringNameIndex(8)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.RunnerScore)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -566,7 +566,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.BuyUnlockables, thresholds.Dequeue(),
-        GetNextStringNameIndex(4)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.BuyUnlockables)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -595,7 +595,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.ReachGPS, thresholds.Dequeue(),
-        GetNextStringNameIndex(5), GameManager.Instance.goldPerSec));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.ReachGPS), GameManager.Instance.goldPerSec));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -617,7 +617,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.ReachNetWorth, thresholds.Dequeue(),
-        GetNextStringNameIndex(6), GameManager.Instance.GetWorth()));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.ReachNetWorth), GameManager.Instance.GetWorth()));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -639,7 +639,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.SpendGold, thresholds.Dequeue(),
-        GetNextStringNameIndex(2)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.SpendGold)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -661,7 +661,7 @@ public class MissionManager : MonoBehaviour
     });
     while (thresholds.Any())
       holder.Add(new Mission(ForgeCraftEnumerations.MissionType.MakeGold, thresholds.Dequeue(),
-        GetNextStringNameIndex(0)));
+        GetNextStringNameIndex((int) ForgeCraftEnumerations.MissionType.MakeGold)));
 
     return holder.OrderBy(mission => mission.Threshold).ToList();
   }
@@ -731,17 +731,17 @@ public class MissionManager : MonoBehaviour
 
   private void SingleMissionChangeLanguage(Mission mission)
   {
-    var tmp = LocalizationText.GetText(mission.Type.ToString());
-    tmp =
+    var objective = LocalizationText.GetText(mission.Type.ToString());
+    objective =
       (mission.Type == ForgeCraftEnumerations.MissionType.UpgradeTo)
-        ? string.Format(tmp, LocalizationText.GetText("RecipeName" + (mission.Index + 1)).ToLower(),
+        ? string.Format(objective, LocalizationText.GetText("RecipeName" + (mission.Index + 1)).ToLower(),
           NumbersTools.Format(mission.Threshold))
-        : string.Format(tmp, NumbersTools.Format(mission.Threshold));
+        : string.Format(objective, NumbersTools.Format(mission.Threshold));
 
     var name = LocalizationText.GetText(
       $"{mission.Type.ToString()}{((mission.NameStringIndex != 0) ? mission.NameStringIndex : UnityEngine.Random.Range(1, namesLimits[(int) mission.Type] + 1))}");
 
-    mission.ChangeLanguage(name, tmp);
+    mission.ChangeLanguage(name, objective);
   }
 
   private void CurrentMissionsLanguageChange()
