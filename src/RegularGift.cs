@@ -56,8 +56,7 @@ public class RegularGift : MonoBehaviour
 
     private double GetRandomDouble(double min, double max)
     {
-        System.Random _r = new System.Random();
-        return (_r.NextDouble() * (max - min) + min);
+        return (new System.Random().NextDouble() * (max - min) + min);
     }
 
     IEnumerator DelayedRefreshGPS()

@@ -90,8 +90,7 @@ public class SaveManager : MonoBehaviour
             BinaryFormatter bf = new BinaryFormatter();
             ms.Write(data, 0, data.Length);
             ms.Seek(0, SeekOrigin.Begin);
-            SaveData sd = (SaveData)bf.Deserialize(ms);
-            return sd;
+            return (SaveData)bf.Deserialize(ms);
         }
     }
 

@@ -46,10 +46,10 @@ public class PurchaseManager : MonoBehaviour {
 		}
 	}
 
-	public void RefreshPrices(params string[] r)
+	public void RefreshPrices(params string[] localizedPrices)
 	{
-		for (int i = 0; i < r.Length; i++) {
-			prices [i].text = r [i];
+		for (int i = 0; i < localizedPrices.Length; i++) {
+			prices [i].text = localizedPrices [i];
 		}
 	}
 

@@ -29,7 +29,7 @@ public class MenuButtons : MonoBehaviour
     private float menuButtonDownPosY;
     private float ratio;
     private bool rBlink, iBlink, pBlink, sliding;
-    Coroutine tut1, tut2, tut3;
+    Coroutine improvementsBlink, recipesBlink, powerUpsBlink;
     [HideInInspector]
     public bool prestigeBlinkOnCurrentRun = false;
 
@@ -377,16 +377,16 @@ public class MenuButtons : MonoBehaviour
 
     public void IBB()
     {
-        tut1 = StartCoroutine(ImprovementsButtonBlink());
+        improvementsBlink = StartCoroutine(ImprovementsButtonBlink());
         iBlink = true;
     }
 
     public void StopIBB()
     {
         iBlink = false;
-        if (tut1 != null)
+        if (improvementsBlink != null)
         {
-            StopCoroutine(tut1);
+            StopCoroutine(improvementsBlink);
         }
         btn1.GetComponent<Image>().color = Color.white;
     }
@@ -407,16 +407,16 @@ public class MenuButtons : MonoBehaviour
 
     public void RBB()
     {
-        tut2 = StartCoroutine(RecipesButtonBlink());
+        recipesBlink = StartCoroutine(RecipesButtonBlink());
         rBlink = true;
     }
 
     public void StopRBB()
     {
         rBlink = false;
-        if (tut2 != null)
+        if (recipesBlink != null)
         {
-            StopCoroutine(tut2);
+            StopCoroutine(recipesBlink);
         }
         btn2.GetComponent<Image>().color = Color.white;
     }
@@ -437,16 +437,16 @@ public class MenuButtons : MonoBehaviour
 
     public void PBB()
     {
-        tut3 = StartCoroutine(PowerUpsButtonBlink());
+        powerUpsBlink = StartCoroutine(PowerUpsButtonBlink());
         pBlink = true;
     }
 
     public void StopPBB()
     {
         pBlink = false;
-        if (tut3 != null)
+        if (powerUpsBlink != null)
         {
-            StopCoroutine(tut3);
+            StopCoroutine(powerUpsBlink);
         }
         btn3.GetComponent<Image>().color = Color.white;
     }

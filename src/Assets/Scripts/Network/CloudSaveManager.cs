@@ -37,8 +37,7 @@ public class CloudSaveManager : MonoBehaviour
             var formatter = new BinaryFormatter();
             stream.Write(data, 0, data.Length);
             stream.Seek(0, SeekOrigin.Begin);
-            var saveData = (SaveManager.SaveData)formatter.Deserialize(stream);
-            return saveData;
+            return (SaveManager.SaveData)formatter.Deserialize(stream);
         }
     }
 

@@ -7,7 +7,7 @@ public class Preloader : MonoBehaviour {
 
 	[SerializeField]
 	private Text loadingText;
-	private AsyncOperation a;
+	private AsyncOperation loadOperation;
 	[SerializeField]
 	private Font cyryllic;
 
@@ -40,7 +40,7 @@ public class Preloader : MonoBehaviour {
 
 	IEnumerator LoadGame()
 	{
-		a = SceneManager.LoadSceneAsync ("main");
-		yield return a;
+		loadOperation = SceneManager.LoadSceneAsync ("main");
+		yield return loadOperation;
 	}
 }
