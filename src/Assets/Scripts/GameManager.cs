@@ -83,10 +83,10 @@ public class GameManager : MonoBehaviour
 
     public static GameManager Instance { get; private set; }
 
-    public static double[] AssistantPricesWhileMaxMultiplier = new double[10];
-    public static int[] AssistantRepsWhileMaxMultiplier = new int[10];
-    public static double[] RecipePricesWhileMaxMultiplier = new double[10];
-    public static int[] RecipeRepsWhileMaxMultiplier = new int[10];
+    public static double[] AssistantPricesWhileMaxMultiplier = new double[Assistant.PERKS_QUANTITY_AND_RECIPES_TIERS_QUANTITY];
+    public static int[] AssistantRepsWhileMaxMultiplier = new int[Assistant.PERKS_QUANTITY_AND_RECIPES_TIERS_QUANTITY];
+    public static double[] RecipePricesWhileMaxMultiplier = new double[Assistant.PERKS_QUANTITY_AND_RECIPES_TIERS_QUANTITY];
+    public static int[] RecipeRepsWhileMaxMultiplier = new int[Assistant.PERKS_QUANTITY_AND_RECIPES_TIERS_QUANTITY];
 
     [HideInInspector]
     public bool[] forgeSwipeAllowed;
@@ -686,7 +686,7 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < MissionManager.MISSIONS_NUMBER; i++)
         {
             if (MissionManager.Instance.currentMissions[i] != null)
             {
@@ -913,7 +913,7 @@ public class GameManager : MonoBehaviour
         SpeedUpSkillData.Multiplier = SaveManager.GetFloat("SpeedUpMultiplier", 0);
         SpeedUpSkillData.ReloadTime = SaveManager.GetFloat("SpeedUpReloadTime", 0);
         SpeedUpSkillData.TimeLeft = SaveManager.GetFloat("SpeedUpCooldown", 0);
-        SpeedUpSkillData.Available = (SaveManager.HasKey("SpeedUpAvailable")) ? true : false;
+        SpeedUpSkillData.Available = SaveManager.HasKey("SpeedUpAvailable");
 
         //Static variables has to bo loaded manually
         bullMarketModifier = SaveManager.GetInt("BullMarketModifier", 0);
@@ -1170,10 +1170,10 @@ public class GameManager : MonoBehaviour
         idleGold = 0;
 
         //Now count idle income
-        double perkTime = 0;
+        double perk2Time = 0;
         if (SaveManager.HasKey("Perk2TimeLeft"))
         {
-            perkTime = Convert.ToDouble(SaveManager.GetString("Perk2TimeLeft", null));
+            perk2Time = Convert.ToDouble(SaveManager.GetString("Perk2TimeLeft", null));
         }
 
         double perk4Time = 0;
@@ -1184,7 +1184,7 @@ public class GameManager : MonoBehaviour
 
         Debug.Log("Idletime: " + idleTime);
         Debug.Log("DoubleProfitTime: " + doubleProfitTime);
-        Debug.Log("Perk time left: " + perkTime);
+        Debug.Log("Perk time left: " + perk2Time);
 
         bool showIdleIncomePanel = false;
         if (idleTime >= 900)
@@ -1220,7 +1220,7 @@ public class GameManager : MonoBehaviour
 
         //Let's do the loops; the single-perk loops go on from the seconds the combined loop has paid
         int paid = 0;
-        for (; paid < perkTime && (paid < perk4Time && (idleTime > 0 || doubleProfitTime > 0)); paid++)
+        for (; paid < perk2Time && (paid < perk4Time && (idleTime > 0 || doubleProfitTime > 0)); paid++)
         {
             if (doubleProfitTime > 0)
             {
@@ -1272,7 +1272,7 @@ public class GameManager : MonoBehaviour
                 idleTime--;
             }
         }
-        for (int i = paid; i < perkTime && (idleTime > 0 || doubleProfitTime > 0); i++)
+        for (int i = paid; i < perk2Time && (idleTime > 0 || doubleProfitTime > 0); i++)
         {
             if (doubleProfitTime > 0)
             {
@@ -1403,23 +1403,23 @@ public class GameManager : MonoBehaviour
 
     private void SetupPlayerForgeSkillPowerUps()
     {
-        Queue<int> powerUp1Queue = new Queue<int>(new int[] { 3, 2, 3, 3, 2, 2, 2, 3, 2, 2, 2, 4, 4, 6, 6, 4, 3 });
-        Queue<double> powerUp1PricesQueue = new Queue<double>(new double[] { 25000f, 1e6, 1e7, 1e8, 2.5e9, 1e10, 5e10, 2.5e11, 1e12, 5e12, 5e13, 5e14, 1e16, 5e17, 1e20, 5e23, 2.5e26 });
+        Queue<int> playerForgeSkillValuesQueue = new Queue<int>(new int[] { 3, 2, 3, 3, 2, 2, 2, 3, 2, 2, 2, 4, 4, 6, 6, 4, 3 });
+        Queue<double> playerForgeSkillPricesQueue = new Queue<double>(new double[] { 25000f, 1e6, 1e7, 1e8, 2.5e9, 1e10, 5e10, 2.5e11, 1e12, 5e12, 5e13, 5e14, 1e16, 5e17, 1e20, 5e23, 2.5e26 });
 
-        while (powerUp1Queue.Count > 0 && powerUp1PricesQueue.Count > 0)
+        while (playerForgeSkillValuesQueue.Count > 0 && playerForgeSkillPricesQueue.Count > 0)
         {
-            SaveManager._saveData.PowerUps.Add(new PowerUp(ForgeCraftEnumerations.PowerUpType.PlayerForgeSkill, powerUp1PricesQueue.Dequeue(), powerUp1Queue.Dequeue(), -1, false));
+            SaveManager._saveData.PowerUps.Add(new PowerUp(ForgeCraftEnumerations.PowerUpType.PlayerForgeSkill, playerForgeSkillPricesQueue.Dequeue(), playerForgeSkillValuesQueue.Dequeue(), -1, false));
         }
     }
 
     private void SetupSpeedUpSkillUpgrades()
     {
-        var powerUp3PricesQueue = new Queue<double>(new double[] { 7.7e4, 7.7777e5, 7.7777e6, 7.7777e8, 7.7777e9, 7.7777e11, 7.7777e12, 7.7777e14, 7.7777e15, 7.7777e17,
+        var speedUpSkillPricesQueue = new Queue<double>(new double[] { 7.7e4, 7.7777e5, 7.7777e6, 7.7777e8, 7.7777e9, 7.7777e11, 7.7777e12, 7.7777e14, 7.7777e15, 7.7777e17,
             7.7777e18, 7.7777e20, 7.7777e21, 7.7777e23, 7.7777e24, 7.7777e26, 7.7777e27 });
 
-        while (powerUp3PricesQueue.Count > 0)
+        while (speedUpSkillPricesQueue.Count > 0)
         {
-            SaveManager._saveData.PowerUps.Add(new PowerUp(ForgeCraftEnumerations.PowerUpType.SpeedUpSkillUpgrade, powerUp3PricesQueue.Dequeue(), 0, -1, false));
+            SaveManager._saveData.PowerUps.Add(new PowerUp(ForgeCraftEnumerations.PowerUpType.SpeedUpSkillUpgrade, speedUpSkillPricesQueue.Dequeue(), 0, -1, false));
         }
     }
 
@@ -1687,7 +1687,7 @@ public class GameManager : MonoBehaviour
             if (!p.IsBought)
             {
                 fDescr = LocalizationText.GetText(p.Type.ToString() + "Descr");
-                int tmp = ((int)p.Type + 1);
+                int nameGroup = ((int)p.Type + 1);
 
                 switch (p.Type)
                 {
@@ -1724,12 +1724,12 @@ public class GameManager : MonoBehaviour
                         break;
                     case ForgeCraftEnumerations.PowerUpType.AllItemsSellPriceMultiplier:
                         fDescr = string.Format(fDescr, NumbersTools.Format(p.Value));
-                        tmp = 4;
+                        nameGroup = 4;
                         if (counter[3] > powerUpNamesArrays[3].Length) counter[3] = 1;
                         break;
                 }
-                fName = LocalizationText.GetText(string.Format("PowerUpName{0}-{1}", tmp, counter[tmp - 1]++));
-                if ((int)p.Type == 0)
+                fName = LocalizationText.GetText(string.Format("PowerUpName{0}-{1}", nameGroup, counter[nameGroup - 1]++));
+                if (p.Type == ForgeCraftEnumerations.PowerUpType.Seller)
                 {
                     fName = string.Format(fName, ToRoman(p.AffectedIndex));
                 }
@@ -2081,10 +2081,10 @@ public class GameManager : MonoBehaviour
             constantUpgradesPanels[0].transform.Find("SkillValue").GetComponent<Text>().text = string.Format(LocalizationText.GetText("SkillValue"), playerForgeSkillLevel, NumbersTools.Format(playerForgeSkillValue));
         }
         string tmp = currentUpgradeMultiplier.ToString();
-        int cutTmp = Convert.ToInt16(tmp.Substring(1, tmp.Length - 1));
+        int repeats = Convert.ToInt16(tmp.Substring(1, tmp.Length - 1));
         constantUpgradesPanels[0].transform.Find("Upgrade").GetComponentInChildren<Text>().text = string.Format(LocalizationText.GetText("Upgr") + "\n{0}", currentUpgradeMultiplier.ToString());
 
-        UpdatePlayerForgeSkillPrice(cutTmp);
+        UpdatePlayerForgeSkillPrice(repeats);
     }
 
     public void RefreshMaxPlayerForgeSkill(int reps, double totalPrice)
@@ -2097,8 +2097,7 @@ public class GameManager : MonoBehaviour
         {
             constantUpgradesPanels[0].transform.Find("SkillValue").GetComponent<Text>().text = string.Format(LocalizationText.GetText("SkillValue"), playerForgeSkillLevel, NumbersTools.Format(playerForgeSkillValue));
         }
-        string tmp = "x" + reps;
-        constantUpgradesPanels[0].transform.Find("Upgrade").GetComponentInChildren<Text>().text = string.Format(LocalizationText.GetText("Upgr") + "\n{0}", tmp);
+        constantUpgradesPanels[0].transform.Find("Upgrade").GetComponentInChildren<Text>().text = string.Format(LocalizationText.GetText("Upgr") + "\n{0}", "x" + reps);
         constantUpgradesPanels[0].transform.Find("BuyPrice").GetComponentInChildren<Text>().text = string.Empty + NumbersTools.Format(totalPrice);
     }
 
@@ -2431,8 +2430,8 @@ public class GameManager : MonoBehaviour
 
             if (Input.touchCount > 0)
             {
-                Vector3 tmp4 = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
-                Vector2 tmpVector = InfoCloud.WorldToCanvasPosition(mainCanvas, Camera.main, tmp4);
+                Vector3 touchWorldPosition = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
+                Vector2 tmpVector = InfoCloud.WorldToCanvasPosition(mainCanvas, Camera.main, touchWorldPosition);
                 tmpVector += (Vector2.up * 50);
                 InfoCloud.ShowIncomeCloud(NumbersTools.Format(added), tmpVector);
                 InfoCloud.ShowSparkles();
@@ -2469,9 +2468,9 @@ public class GameManager : MonoBehaviour
         }
 
         currentUpgradeMultiplier = (ForgeCraftEnumerations.UpgradeMultiplier)value;
-        ForgeCraftEnumerations.UpgradeMultiplier tmpEnumValue = (ForgeCraftEnumerations.UpgradeMultiplier)(value == 0 ? 3 : value - 1);
-        BuyMultiplierButton.Shuffle(multiplierPanelAssistants.transform.Find(tmpEnumValue.ToString()));
-        BuyMultiplierButton.Shuffle(multiplierPanelRecipes.transform.Find(tmpEnumValue.ToString()));
+        ForgeCraftEnumerations.UpgradeMultiplier previousMultiplier = (ForgeCraftEnumerations.UpgradeMultiplier)(value == 0 ? 3 : value - 1);
+        BuyMultiplierButton.Shuffle(multiplierPanelAssistants.transform.Find(previousMultiplier.ToString()));
+        BuyMultiplierButton.Shuffle(multiplierPanelRecipes.transform.Find(previousMultiplier.ToString()));
 
         if (MaxRefresherCoroutine != null)
         {
@@ -2491,9 +2490,9 @@ public class GameManager : MonoBehaviour
     public void SetMaxUpgradeMultiplier()
     {
         currentUpgradeMultiplier = ForgeCraftEnumerations.UpgradeMultiplier.MAX;
-        ForgeCraftEnumerations.UpgradeMultiplier tmpEnumValue = ForgeCraftEnumerations.UpgradeMultiplier.x100;
-        BuyMultiplierButton.Shuffle(multiplierPanelAssistants.transform.Find(tmpEnumValue.ToString()));
-        BuyMultiplierButton.Shuffle(multiplierPanelRecipes.transform.Find(tmpEnumValue.ToString()));
+        ForgeCraftEnumerations.UpgradeMultiplier previousMultiplier = ForgeCraftEnumerations.UpgradeMultiplier.x100;
+        BuyMultiplierButton.Shuffle(multiplierPanelAssistants.transform.Find(previousMultiplier.ToString()));
+        BuyMultiplierButton.Shuffle(multiplierPanelRecipes.transform.Find(previousMultiplier.ToString()));
 
         if (MaxRefresherCoroutine == null)
         {
@@ -2710,17 +2709,17 @@ public class GameManager : MonoBehaviour
     {
         double singlePrice = playerForgeSkillPrice;
         double price = playerForgeSkillPrice;
-        int MULTIPLIER_VALUE = 0;
+        int reps = 0;
         if (currentUpgradeMultiplier == ForgeCraftEnumerations.UpgradeMultiplier.MAX)
         {
-            MULTIPLIER_VALUE = PlayerForgeSkillRepsWhileMaxMultiplier;
+            reps = PlayerForgeSkillRepsWhileMaxMultiplier;
             price = PlayerForgeSkillPriceWhileMaxMultiplier;
         }
         else
         {
             string tmp = currentUpgradeMultiplier.ToString();
-            MULTIPLIER_VALUE = Convert.ToInt16(tmp.Substring(1, tmp.Length - 1));
-            for (int i = 1; i < MULTIPLIER_VALUE; i++)
+            reps = Convert.ToInt16(tmp.Substring(1, tmp.Length - 1));
+            for (int i = 1; i < reps; i++)
             {
                 singlePrice *= PLAYER_FORGE_SKILL_PRICE_MULTIPLIER;
                 price += singlePrice;
@@ -2736,13 +2735,13 @@ public class GameManager : MonoBehaviour
 
             SubtractGold(price);
             netWorth += price;
-            for (int i = 0; i < MULTIPLIER_VALUE; i++)
+            for (int i = 0; i < reps; i++)
             {
                 playerForgeSkillValueField += PlayerForgeSkillBaseSkill;
                 playerForgeSkillPrice *= PLAYER_FORGE_SKILL_PRICE_MULTIPLIER;
             }
-            playerForgeSkillLevel += MULTIPLIER_VALUE;
-            StatsManager.playerForgeSkillUpgrades += MULTIPLIER_VALUE;
+            playerForgeSkillLevel += reps;
+            StatsManager.playerForgeSkillUpgrades += reps;
 
             if (currentUpgradeMultiplier == ForgeCraftEnumerations.UpgradeMultiplier.MAX)
             {
@@ -2842,7 +2841,7 @@ public class GameManager : MonoBehaviour
     public void BuyPowerUp(int powerUpIndex)
     {
         int unlockableIndex = powerUpIndex;
-        bool flag = false;
+        bool bought = false;
         ForgeCraftEnumerations.PowerUpType powerUpId = SaveManager._saveData.PowerUps[unlockableIndex].Type;
 
         if (powerUpId == ForgeCraftEnumerations.PowerUpType.AssistantSkillMultiplier ||
@@ -2859,7 +2858,7 @@ public class GameManager : MonoBehaviour
         if (powerUpId == ForgeCraftEnumerations.PowerUpType.ItemBuyPriceMultiplier ||
             powerUpId == ForgeCraftEnumerations.PowerUpType.DurabilityMultiplier ||
             powerUpId == ForgeCraftEnumerations.PowerUpType.SellPriceMultiplier ||
-            powerUpId == (ForgeCraftEnumerations.PowerUpType)0)
+            powerUpId == ForgeCraftEnumerations.PowerUpType.Seller)
         {
             if (!itemsToForge[SaveManager._saveData.PowerUps[unlockableIndex].AffectedIndex].Unlocked)
             {
@@ -2939,7 +2938,7 @@ public class GameManager : MonoBehaviour
                     break;
             }
 
-            flag = true;
+            bought = true;
             ++unlockablesBought;
             RefreshPowerUps();
         }
@@ -2949,7 +2948,7 @@ public class GameManager : MonoBehaviour
             SfxManager.Instance.PlayErrorSound();
         }
 
-        if (flag)
+        if (bought)
         {
             ++StatsManager.powerUpsBought;
             MissionManager.Instance.OnUnlockableBought();
