@@ -1,4 +1,4 @@
-// Economy jobs of issue 8 (launch, forging, recipes, assistants, improvements, perks, speed-up, prestige, saving, forge level) and their rules.
+// Economy tests (launch, forging, recipes, assistants, improvements, perks, speed-up, prestige, saving, forge level) and their rules.
 using System;
 using System.Linq;
 using UnityEngine;

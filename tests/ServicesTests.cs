@@ -1,4 +1,4 @@
-// Issue 8, jobs 22-29, 31, 32 (mini-games, shop, game services, notices, small parts) and the rules under them.
+// Service tests (mini-games, shop, game services, notices, small parts) and the rules under them.
 using System;
 using System.IO;
 using System.Linq;
